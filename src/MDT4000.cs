@@ -361,8 +361,8 @@ namespace MDT4000CommandLineUtility
 
             #region query methods
 
-            // Everything from here on is sent only to the first connected instrument, whatever
-            // instrument was selected.
+            // Everything from here on is sent only to the first selected instrument, or to the
+            // first connected one when none was selected.
             if (options.IsMoving == true)
             {
                 ProcessIsMovingQuery();
@@ -437,7 +437,7 @@ namespace MDT4000CommandLineUtility
 
         private void ProcessIsMovingQuery()
         {
-            Boolean isMoving = _MDT4000InstrumentList[0].IsSystemMoving();
+            Boolean isMoving = SelectedInstrument.IsSystemMoving();
             if (isMoving)
             {
                 Console.WriteLine("--moving = true");
@@ -450,12 +450,12 @@ namespace MDT4000CommandLineUtility
 
         private void ProcessStopMotionCommand()
         {
-            _MDT4000InstrumentList[0].StopMotion();
+            SelectedInstrument.StopMotion();
         }
 
         private void ProcessGetCurrentPositionQuery()
         {
-            double currentPosDeg = _MDT4000InstrumentList[0].GetCurrentPosition_absDeg();
+            double currentPosDeg = SelectedInstrument.GetCurrentPosition_absDeg();
             StringBuilder screenOutput = new StringBuilder("--current-position = ");
             // "F1" rounds to one decimal place, e.g. 123.46 prints as "123.5".
             screenOutput.Append(currentPosDeg.ToString("F1"));
@@ -464,7 +464,7 @@ namespace MDT4000CommandLineUtility
 
         private void processSetZeroPosition()
         {
-            CommandResultEnum cr = _MDT4000InstrumentList[0].SetCurrentPositionAsZero();
+            CommandResultEnum cr = SelectedInstrument.SetCurrentPositionAsZero();
             if (CommandResultEnum.CommandCompleted == cr)
             {
                 PrintOk();
@@ -478,7 +478,7 @@ namespace MDT4000CommandLineUtility
         private void ProcessStepCommand(RotationDirection direction)
         {
             CommandResultEnum cr;
-            cr = _MDT4000InstrumentList[0].Step(direction);
+            cr = SelectedInstrument.Step(direction);
 
             if (cr == CommandResultEnum.CommandCompleted)
             {
@@ -499,7 +499,7 @@ namespace MDT4000CommandLineUtility
                 // Move CCW to reach the given absolute position
 
                 CommandResultEnum cr;
-                cr = _MDT4000InstrumentList[0].GotoAbsPosition(targetAbsPosition, RotationDirection.CCW);
+                cr = SelectedInstrument.GotoAbsPosition(targetAbsPosition, RotationDirection.CCW);
 
                 if (cr == CommandResultEnum.CommandCompleted)
                 {
@@ -523,7 +523,7 @@ namespace MDT4000CommandLineUtility
                 // Move CW to reach the given absolute position
 
                 CommandResultEnum cr;
-                cr = _MDT4000InstrumentList[0].GotoAbsPosition(targetAbsPosition, RotationDirection.CW);
+                cr = SelectedInstrument.GotoAbsPosition(targetAbsPosition, RotationDirection.CW);
 
                 if (cr == CommandResultEnum.CommandCompleted)
                 {
@@ -548,7 +548,7 @@ namespace MDT4000CommandLineUtility
             if (absTargetAbsPosition <= 360)
             {
                 CommandResultEnum cr;
-                cr = _MDT4000InstrumentList[0].GotoClosestPosition(targetAbsPosition);
+                cr = SelectedInstrument.GotoClosestPosition(targetAbsPosition);
 
                 if (cr == CommandResultEnum.CommandCompleted)
                 {
@@ -568,7 +568,7 @@ namespace MDT4000CommandLineUtility
         private void ProcessGotoHome()
         {
             CommandResultEnum cr;
-            cr = _MDT4000InstrumentList[0].GotoHome();
+            cr = SelectedInstrument.GotoHome();
 
             if (cr == CommandResultEnum.CommandCompleted)
             {
@@ -586,7 +586,7 @@ namespace MDT4000CommandLineUtility
 
         private void ProcessSetStepSize(double stepSize)
         {
-            CommandResultEnum cr = _MDT4000InstrumentList[0].SetStepSize(stepSize);
+            CommandResultEnum cr = SelectedInstrument.SetStepSize(stepSize);
 
             if (cr == CommandResultEnum.CommandCompleted)
             {
@@ -600,7 +600,7 @@ namespace MDT4000CommandLineUtility
 
         private void ProcessGetStepSize()
         {
-            double stepSize = _MDT4000InstrumentList[0].GetStepSize();
+            double stepSize = SelectedInstrument.GetStepSize();
             StringBuilder screenOutput = new StringBuilder("--step-size = ");
             // Printed to one decimal, matching the 0.1-degree step range in the help text.
             screenOutput.Append(stepSize.ToString("F1"));
@@ -609,7 +609,7 @@ namespace MDT4000CommandLineUtility
 
         private void ProcessSetTorquePercent(int torque)
         {
-            CommandResultEnum cr = _MDT4000InstrumentList[0].SetMaxTorque_percent(torque);
+            CommandResultEnum cr = SelectedInstrument.SetMaxTorque_percent(torque);
 
             if (cr == CommandResultEnum.CommandCompleted)
             {
@@ -623,7 +623,7 @@ namespace MDT4000CommandLineUtility
 
         private void ProcessGetTorquePercent()
         {
-            int torque = _MDT4000InstrumentList[0].GetMaxTorque_percent();
+            int torque = SelectedInstrument.GetMaxTorque_percent();
             StringBuilder screenOutput = new StringBuilder("--torque-percent = ");
             screenOutput.Append(torque.ToString());
             Console.WriteLine(screenOutput);
@@ -896,6 +896,19 @@ namespace MDT4000CommandLineUtility
                 }
             }
             return returnVal;
+        }
+
+        /// <summary>
+        /// The first selected instrument, or the first connected one when none was selected; the
+        /// selected number is used as a list index, as restore and save-defaults use it.
+        /// </summary>
+        private IMDT4000DotNetInterface SelectedInstrument
+        {
+            get
+            {
+                int instNumber = (this._userSpecifiedInstrumentNumberList.Count >= 1) ? this._userSpecifiedInstrumentNumberList[0] : 0;
+                return _MDT4000InstrumentList[instNumber];
+            }
         }
 
         private InstrumentType GetInstrumentTypeForSpecificInstrument(int instrumentNumber)
