@@ -45,11 +45,10 @@ namespace MDT4000CommandLineUtility
         public bool StopMotion { get; set; }
 
         /// <summary>
-        /// Declared as a plain double, so it cannot tell "not given" from zero the way the nullable
-        /// options below can.
+        /// Nullable like the options below, so the bare query switch needs no value.
         /// </summary>
         [Option("cp", "current-position", IsHwSetting = true, Required = false, HelpText = "Returns the current platter position in degrees.")]
-        public double CurrentPosition { get; set; }
+        public double? CurrentPosition { get; set; }
 
         [Option("sz", "set-zero", IsHwSetting = true, Required = false, HelpText = "Set the current position as the origin.")]
         public bool SetZeroPosition { get; set; }

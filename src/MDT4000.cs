@@ -163,10 +163,12 @@ namespace MDT4000CommandLineUtility
                         {
                             ProcessCommandLineOptions(options);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-                            // After a command throws, every open port is closed and nothing is
-                            // printed, so the failure is silent apart from the missing output.
+                            // After a command throws, the error is printed, the exit code is set
+                            // to -1 and every open port is closed.
+                            Console.WriteLine("ERROR: " + ex.Message);
+                            Environment.ExitCode = -1;
                             foreach ( IMDT4000DotNetInterface instrumentInfo in _MDT4000InstrumentList )
                             {
                                 SerialPort serialPort = instrumentInfo.GetInstrumentSerialPort();

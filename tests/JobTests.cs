@@ -120,6 +120,10 @@ namespace MDT4000CommandLineUtility.Tests
                 Assert.Equal((byte)'B', bitmap[0]);
                 Assert.Equal((byte)'M', bitmap[1]);
                 Assert.Equal(bitmap.Length, BitConverter.ToInt32(bitmap, 2));
+
+                var (output, exitCode) = units.Run("-sc", Path.Combine("missing", "shot.bmp"));
+                Assert.StartsWith("ERROR: ", output);
+                Assert.NotEqual(0, exitCode);
             }
             using (StandInUnits units = new StandInUnits("1001", "1002"))
             {
