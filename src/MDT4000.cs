@@ -300,8 +300,8 @@ namespace MDT4000CommandLineUtility
 
                     if (this._MDT4000InstrumentList[instNumber].getInstrumentInfo().ModelTypeEnum == InstrumentType.MDT_4000)
                     {
-                        MDT4000Control RF60IS = (MDT4000Control)_instrumentNumberToControlInterfaceMap[instNumber];
-                        RF60IS.RestoreFactoryDefaults();
+                        MDT4000Control MDT4000Control = (MDT4000Control)_instrumentNumberToControlInterfaceMap[instNumber];
+                        MDT4000Control.RestoreFactoryDefaults();
                     }
                 }
                 else
@@ -310,10 +310,10 @@ namespace MDT4000CommandLineUtility
                     // connected unit.
                     foreach (IMDT4000DotNetInterface instrumentInfo in _MDT4000InstrumentList)
                     {
-                        PtdInstrumentInfo listenInfo = instrumentInfo.getInstrumentInfo();
-                        int instNumber = listenInfo.InstrumentConnectionNumber;
+                        PtdInstrumentInfo ptdInfo = instrumentInfo.getInstrumentInfo();
+                        int instNumber = ptdInfo.InstrumentConnectionNumber;
 
-                        if (listenInfo.ModelTypeEnum == InstrumentType.MDT_4000)
+                        if (ptdInfo.ModelTypeEnum == InstrumentType.MDT_4000)
                         {
                             MDT4000Control MDT4000Control = (MDT4000Control)_instrumentNumberToControlInterfaceMap[instNumber];
                             MDT4000Control.RestoreFactoryDefaults();
@@ -330,23 +330,23 @@ namespace MDT4000CommandLineUtility
 
                     if (this._MDT4000InstrumentList[instNumber].getInstrumentInfo().ModelTypeEnum == InstrumentType.MDT_4000)
                     {
-                        MDT4000Control RF60IS = (MDT4000Control)_instrumentNumberToControlInterfaceMap[instNumber];
-                        RF60IS.SaveCurrentSettingsAsPowerOnDefaults();
+                        MDT4000Control MDT4000Control = (MDT4000Control)_instrumentNumberToControlInterfaceMap[instNumber];
+                        MDT4000Control.SaveCurrentSettingsAsPowerOnDefaults();
                     }
                 }
                 else
                 {
                     // With no instrument selected, the current settings are saved as power-on
                     // defaults on every unit.
-                    foreach (IMDT4000DotNetInterface instInfo in _MDT4000InstrumentList)
+                    foreach (IMDT4000DotNetInterface instrumentInfo in _MDT4000InstrumentList)
                     {
-                        PtdInstrumentInfo listenInfo = instInfo.getInstrumentInfo();
-                        int instNumber = listenInfo.InstrumentConnectionNumber;
+                        PtdInstrumentInfo ptdInfo = instrumentInfo.getInstrumentInfo();
+                        int instNumber = ptdInfo.InstrumentConnectionNumber;
 
-                        if (listenInfo.ModelTypeEnum == InstrumentType.MDT_4000)
+                        if (ptdInfo.ModelTypeEnum == InstrumentType.MDT_4000)
                         {
-                            MDT4000Control R3337 = (MDT4000Control)_instrumentNumberToControlInterfaceMap[instNumber];
-                            R3337.SaveCurrentSettingsAsPowerOnDefaults();
+                            MDT4000Control MDT4000Control = (MDT4000Control)_instrumentNumberToControlInterfaceMap[instNumber];
+                            MDT4000Control.SaveCurrentSettingsAsPowerOnDefaults();
                         }
                     }
                 }
