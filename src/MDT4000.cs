@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using PtdCommonDotNet;
-using MDT4000CommandLineUtility;
 
 namespace MDT4000CommandLineUtility
 {
@@ -40,8 +39,8 @@ namespace MDT4000CommandLineUtility
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             try
             {
-                // All work runs inside the constructor; the instance is never used afterwards.
-                MDT4000 R3337CommandLineUtility = new MDT4000(args);
+                // All work runs inside the constructor.
+                new MDT4000(args);
             }
             catch (Exception)
             {
@@ -997,7 +996,7 @@ namespace MDT4000CommandLineUtility
             String optString = this._settingToLongNameMap[setting];
             // Index 0 of the selected list is used because an unsupported option needs exactly one
             // instrument selected.
-            PtdInstrumentInfo instInfo = this._MDT4000InstrumentList[instNumber[0]].getInstrumentInfo(); ; // zero index because have to only have one instrument specified for commands not supported by all instruments.  
+            PtdInstrumentInfo instInfo = this._MDT4000InstrumentList[instNumber[0]].getInstrumentInfo(); // zero index because have to only have one instrument specified for commands not supported by all instruments.  
             StringBuilder screenOutput = new StringBuilder();
             screenOutput.Append(instInfo.ModelString);
             screenOutput.Append(" does not support option: ");
